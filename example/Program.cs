@@ -122,7 +122,7 @@ void LoadRoom(string file)
     Room room = Room.FromFile(game, file);
     room.Loaded();
     room.updateList.ForEach(obj => obj.Update(false));
-    int removed = room.updateList.RemoveAll(obj => obj.slatedForDeletetion);
+    int removed = room.updateList.RemoveAll(obj => obj.slatedForDeletion);
     Console.WriteLine($"Room {room.abstractRoom.name}: {removed} rainbows removed");
     foreach (Rainbow rainbow in room.updateList.OfType<Rainbow>())
     {

@@ -45,9 +45,9 @@ public class AbstractRoom(string name)
 public class UpdatableAndDeletable
 {
     public Room room;
-    public bool slatedForDeletetion;
+    public bool slatedForDeletion;
 
-    public void Destroy() => slatedForDeletetion = true;
+    public void Destroy() => slatedForDeletion = true;
     public virtual void Update(bool eu) { }
 }
 

@@ -58,7 +58,7 @@ public class ModTests
         Room room = Room.FromFile(game, "Room.txt");
         room.Loaded();
         room.updateList.ForEach(obj => obj.Update(false));
-        room.updateList.RemoveAll(obj => obj.slatedForDeletetion);
+        room.updateList.RemoveAll(obj => obj.slatedForDeletion);
         RoomCamera.SpriteLeaser sLeaser = new();
         return [.. room.updateList.OfType<Rainbow>().Select(rainbow =>
         {
