@@ -5,7 +5,7 @@ namespace PrideRainbows
 {
     /// <summary>
     /// Settings page for the mod. Disabled flags are kept as one string of flag names, each
-    /// followed by "\n", and are tested by substring search on "name\n".
+    /// followed by "\n", and are tested by substring search on "\nname\n" with "\n" put in front.
     /// </summary>
     public class OptionsMenu : OptionInterface
     {
@@ -132,6 +132,7 @@ namespace PrideRainbows
         private void RefreshFlagList(OpTab opTab)
         {
             Plugin.LoadFlags();
+            Plugin.UpdateValidFlags(DisabledFlagsConfigurable.Value);
 
             FlagScrollBox.contentSize = Mathf.CeilToInt(Plugin.TotalFlagCount / 4f) * 120;
             FlagScrollBox.ScrollToTop(true);
@@ -151,15 +152,15 @@ namespace PrideRainbows
                 PrideFlagButton prideFlagButton = new(new Vector2((i % 4) * 120 + 5, FlagScrollBox.contentSize + 5 - ((i / 4) + 1) * 120), new Vector2(110f, 110f), Plugin.FlagNames[i], $"PrideRainbows_Flag_{i}");
                 // A new button's state comes from DisabledFlags, so choices that are not yet saved
                 // survive a refresh as long as the flag keeps its file name.
-                prideFlagButton.Active = !DisabledFlags.Contains(prideFlagButton.FlagName + "\n");
+                prideFlagButton.Active = !("\n" + DisabledFlags).Contains("\n" + prideFlagButton.FlagName + "\n");
                 prideFlagButton.OnClick += (trigger) =>
                 {
                     prideFlagButton.Active = !prideFlagButton.Active;
                     if (prideFlagButton.Active)
                     {
-                        DisabledFlags = DisabledFlags.Replace(prideFlagButton.FlagName + "\n", "");
+                        DisabledFlags = ("\n" + DisabledFlags).Replace("\n" + prideFlagButton.FlagName + "\n", "\n").Substring(1);
                     }
-                    else if (!DisabledFlags.Contains(prideFlagButton.FlagName + "\n"))
+                    else if (!("\n" + DisabledFlags).Contains("\n" + prideFlagButton.FlagName + "\n"))
                     {
                         DisabledFlags += prideFlagButton.FlagName + "\n";
                     }
@@ -176,7 +177,7 @@ namespace PrideRainbows
             {
                 foreach (PrideFlagButton prideFlagButton in PrideFlagButtons)
                 {
-                    prideFlagButton.Active = !DisabledFlags.Contains(prideFlagButton.FlagName + "\n");
+                    prideFlagButton.Active = !("\n" + DisabledFlags).Contains("\n" + prideFlagButton.FlagName + "\n");
                 }
             }
         }

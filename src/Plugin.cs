@@ -83,6 +83,7 @@ namespace PrideRainbows
                 {
                     // Files that fail to decode as images are skipped. They take no index, so
                     // atlas indexes and FlagNames stay aligned.
+                    Destroy(texture);
                     continue;
                 }
                 Futile.atlasManager.LoadAtlasFromTexture($"PrideRainbows_Flag_{TotalFlagCount}", texture, true);
@@ -100,7 +101,7 @@ namespace PrideRainbows
             ValidFlagIndexes = [];
             for (int i = 0; i < TotalFlagCount; i++)
             {
-                if (!saveData.Contains(FlagNames[i] + "\n"))
+                if (!("\n" + saveData).Contains("\n" + FlagNames[i] + "\n"))
                 {
                     ValidFlagIndexes.Add(i);
                 }

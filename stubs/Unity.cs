@@ -8,6 +8,9 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+
+        // Nothing native to release here.
+        public static void Destroy(Object obj) { }
     }
 
     public class MonoBehaviour : Object { }

@@ -151,6 +151,15 @@ public class ModTests
         PrideFlagButton[] buttons = FlagButtons();
         Assert.Equal((5, new Vector2(5f, 125f), new Vector2(365f, 125f), new Vector2(5f, 5f)), (buttons.Length, buttons[0].pos, buttons[3].pos, buttons[4].pos));
         Click("Menu_Symbol_Repeats");
+
+        // A flag file removed and refreshed without saving leaves the drawn flags in range.
+        string first = Plugin.FlagNames[0];
+        Enable(Plugin.FlagNames[^1]);
+        File.Delete($"{Flags}/{first}.png");
+        Click("Menu_Symbol_Repeats");
+        AddFlag(first);
+        Assert.NotEmpty(LoadRoom("0 -1\n..\n.R\n##"));
+        Click("Menu_Symbol_Repeats");
     }
 
     [Fact]
