@@ -51,7 +51,7 @@ namespace PrideRainbows
 
                 On.OptionInterface._SaveConfigFile += OptionsMenu._SaveConfigFileHook;
                 On.OptionInterface._LoadConfigFile += OptionsMenu._LoadConfigFileHook;
-                On.Menu.Remix.ConfigContainer.HasConfigChanged += ConfigConnector_HasConfigChanged;
+                On.Menu.Remix.ConfigContainer.HasConfigChanged += ConfigContainer_HasConfigChanged;
 
                 // IsInit is set only after every step succeeds, so a failed init is tried again on
                 // the next call.
@@ -222,10 +222,10 @@ namespace PrideRainbows
             }
         }
 
-        private bool ConfigConnector_HasConfigChanged(On.Menu.Remix.ConfigContainer.orig_HasConfigChanged orig)
+        private bool ConfigContainer_HasConfigChanged(On.Menu.Remix.ConfigContainer.orig_HasConfigChanged orig)
         {
-            if (ConfigContainer.ActiveInterface is OptionsMenu optionMenu)
-                return optionMenu.HasChanged || ConfigContainer.instance._history.Count > 0;
+            if (ConfigContainer.ActiveInterface is OptionsMenu optionsMenu)
+                return optionsMenu.HasChanged || ConfigContainer.instance._history.Count > 0;
             else
                 return orig();
         }
